@@ -13,7 +13,7 @@ namespace GameLogServer
 {
 	class Program
 	{
-		internal static IniFile Config;
+		internal static INIFile Config;
 
 		internal static NetworkServer LogServer = new NetworkServer(NetworkConnectionType.TCP);
 
@@ -61,11 +61,13 @@ namespace GameLogServer
 				return;
 			}
 
-			Config = new IniFile(configFilePath, "Config");
+			Config = new INIFile(configFilePath, "Config");
 
 			Debug.Log("Configuration file loaded successfully.");
 
 			Debug.Log("Launching the server...\n");
+
+			LogServer.Listen(Config.GetString("gamelog_server_ip"), Config.GetUInt16("gamelog_server_port"), 100);
 		}
 	}
 }
