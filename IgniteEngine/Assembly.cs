@@ -1,5 +1,3 @@
-using System;
-
 namespace IgniteEngine
 {
 	public static class Assembly

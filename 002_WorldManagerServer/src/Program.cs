@@ -86,14 +86,12 @@ namespace WorldManagerServer
 			StoreHandlers();
 
 			// Both outbound links start after the database connection and handler table, so a
-			// reply that arrives straight away finds a handler. The port settings are read as
-			// Int16 and cast to ushort, so a configured value above 32767 must be stored as its
-			// negative Int16 form to produce the intended port.
-			GameLogServer.Connect(Config.GetString("gamelog_server_ip"), (ushort)Config.GetInt16("gamelog_server_port"));
-			LoginServer.Connect(Config.GetString("login_server_ip"), (ushort)Config.GetInt16("login_server_port"));
+			// reply that arrives straight away finds a handler.
+			GameLogServer.Connect(Config.GetString("gamelog_server_ip"), Config.GetUInt16("gamelog_server_port"));
+			LoginServer.Connect(Config.GetString("login_server_ip"), Config.GetUInt16("login_server_port"));
 			// Zone servers and players each get their own listener, and both use a backlog of 100.
-			ZoneServer.Listen(Config.GetString("zone_server_ip"), (ushort)Config.GetInt16("zone_server_port"), 100);
-			ClientServer.Listen(Config.GetString("client_server_ip"), (ushort)Config.GetInt16("client_server_port"), 100);
+			ZoneServer.Listen(Config.GetString("zone_server_ip"), Config.GetUInt16("zone_server_port"), 100);
+			ClientServer.Listen(Config.GetString("client_server_ip"), Config.GetUInt16("client_server_port"), 100);
 
 			// The update loop runs on its own foreground thread and never exits, so the process
 			// keeps running until it is killed. Each pass sleeps 10 ms, which sets a floor on the

@@ -1,23 +1,36 @@
-using System.IO;
 using System.Net.Sockets;
 
 namespace IgniteEngine.Networking
 {
-	/// <summary>
-	/// From the seed on, the side that connected XORs what it sends and the accepting side undoes it.
-	/// </summary>
-	public class NetworkConnection
+	public class NetworkConnection(NetworkConnectionType type)
 	{
 		static readonly byte[] XorTable = new BinaryReader(typeof(NetworkConnection).Assembly.GetManifestResourceStream("IgniteEngine.Networking.XorTable.bin")).ReadBytes(499);
 
-		public readonly NetworkConnectionType Type;
+		public readonly NetworkConnectionType Type = type;
 		internal NetworkServer Server;
 		internal Socket Socket;
 		int seed = -1;
+		public int UserNo;
 
-		public NetworkConnection(NetworkConnectionType type)
+		public void Connect(string ip, ushort port)
 		{
-			Type = type;
+			new Thread(() =>
+			{
+				while (Socket == null)
+				{
+					try
+					{
+						Socket = new TcpClient(ip, port).Client;
+					}
+					catch
+					{
+						Debug.LogWarning("The " + Type + " at " + ip + ":" + port + " is down, retrying.");
+						Thread.Sleep(5000);
+					}
+				}
+
+				Receive();
+			}).Start();
 		}
 
 		public void SetSeed(ushort seed) => this.seed = seed;
@@ -31,12 +44,9 @@ namespace IgniteEngine.Networking
 
 		internal void Send(byte[] body)
 		{
-			lock (this)
-			{
-				if (Server == null) Xor(body);
+			if (Server == null) Xor(body);
 
-				Socket.Send(body.Length < 256 ? [(byte)body.Length, .. body] : [0, (byte)body.Length, (byte)(body.Length >> 8), .. body]);
-			}
+			Socket.Send(body.Length < 256 ? [(byte)body.Length, .. body] : [0, (byte)body.Length, (byte)(body.Length >> 8), .. body]);
 		}
 
 		internal void Receive()

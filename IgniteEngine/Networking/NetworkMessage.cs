@@ -1,4 +1,3 @@
-using System.IO;
 using System.Text;
 
 namespace IgniteEngine.Networking
@@ -6,7 +5,7 @@ namespace IgniteEngine.Networking
 	public class NetworkMessage
 	{
 		public readonly NetworkCommand Command;
-		readonly MemoryStream stream = new MemoryStream();
+		readonly MemoryStream stream = new();
 		readonly BinaryReader reader;
 		readonly BinaryWriter writer;
 

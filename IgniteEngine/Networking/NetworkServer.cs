@@ -1,20 +1,11 @@
-using System;
-using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 
 namespace IgniteEngine.Networking
 {
-	public class NetworkServer
+	public class NetworkServer(NetworkConnectionType type)
 	{
 		public readonly List<NetworkConnection> Connections = new();
-		readonly NetworkConnectionType type;
-
-		public NetworkServer(NetworkConnectionType type)
-		{
-			this.type = type;
-		}
 
 		public void Listen(string ip, ushort port, int backlog)
 		{
@@ -39,7 +30,7 @@ namespace IgniteEngine.Networking
 
 					if (type != NetworkConnectionType.Client) new NetworkMessage(NetworkCommand.NC_MISC_S2SCONNECTION_RDY).Send(connection);
 
-					new Thread(connection.Receive) { IsBackground = true }.Start();
+					new Thread(connection.Receive).Start();
 				}
 			}).Start();
 		}

@@ -1,0 +1,6 @@
+namespace IgniteEngine.Content.GameObjects
+{
+	public class CharacterClass { }
+
+	public class DefaultCharacterData { }
+}

@@ -1,0 +1,4 @@
+namespace IgniteEngine.Content
+{
+	public class ObjectCollection<T> { }
+}

@@ -1,0 +1,7 @@
+namespace IgniteEngine
+{
+	public static class Time
+	{
+		public static long Milliseconds => Environment.TickCount64;
+	}
+}
