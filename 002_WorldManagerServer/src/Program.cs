@@ -113,9 +113,9 @@ namespace WorldManagerServer
 			// Enter, so other keystrokes are swallowed without being echoed.
 			while (true)
 			{
-				var keyChar = Console.ReadKey(true);
+				var keyInfo = Console.ReadKey(true);
 
-				if (keyChar.Key == ConsoleKey.Enter)
+				if (keyInfo.Key == ConsoleKey.Enter)
 				{
 					Console.Write("$ ");
 
