@@ -19,7 +19,7 @@ class Link:
         data = bytearray(data)
         for i in range(len(data) * on * (self.seed is not None)):
             data[i] ^= TABLE[self.seed]
-            self.seed = (self.seed + 1) % 499
+            self.seed = (self.seed + 1) % len(TABLE)
         return bytes(data)
 
     def send(self, command, body=b''):

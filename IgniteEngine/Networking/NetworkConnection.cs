@@ -72,7 +72,7 @@ namespace IgniteEngine.Networking
 
 		void Xor(byte[] body)
 		{
-			for (int i = 0; seed >= 0 && i < body.Length; i++, seed = (seed + 1) % 499) body[i] ^= XorTable[seed];
+			for (int i = 0; seed >= 0 && i < body.Length; i++, seed = (seed + 1) % XorTable.Length) body[i] ^= XorTable[seed];
 		}
 	}
 }
